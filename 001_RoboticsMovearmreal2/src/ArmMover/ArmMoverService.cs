@@ -25,6 +25,8 @@ using System.Globalization;
 
 namespace Robotics.Movearm_real2.ArmMover
 {
+    using Robotics.MoveArm_Sim2.ArmMover;
+
     [Contract(Contract.Identifier)]
     [DisplayName("Movearm_real2ArmMover")]
     [Description("Move the Lynx L6 arm with an Xbox controller.")]

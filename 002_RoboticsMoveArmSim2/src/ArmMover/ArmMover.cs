@@ -34,6 +34,12 @@ namespace Robotics.MoveArm_Sim2.ArmMover
         private float _wrist3 = 0.0f;
         private float _gripper5 = 0.0f;
         private float _wristRotate4 = 0.0f;
+        private float _cosA = 0.0f;
+        private float _sinA = 0.0f;
+        private float _angle = 0.0f;
+        private float _x = 0.0f;
+        private float _y = 0.0f;
+        private float _z = 0.0f;
 
 
      /// <summary>
@@ -108,6 +114,66 @@ namespace Robotics.MoveArm_Sim2.ArmMover
         {
             get { return _wristRotate4; }
             set { _wristRotate4 = value; }
+        }
+
+        /// <summary>
+        /// get/set the cosine of the angle
+        /// </summary>
+        [DataMember]
+        public float CosA
+        {
+            get { return _cosA; }
+            set { _cosA = value; }
+        }
+
+        /// <summary>
+        /// get/set the sine of the angle
+        /// </summary>
+        [DataMember]
+        public float SinA
+        {
+            get { return _sinA; }
+            set { _sinA = value; }
+        }
+
+        /// <summary>
+        /// get/set the angle
+        /// </summary>
+        [DataMember]
+        public float Angle
+        {
+            get { return _angle; }
+            set { _angle = value; }
+        }
+
+        /// <summary>
+        /// get/set the x coordinate
+        /// </summary>
+        [DataMember]
+        public float X
+        {
+            get { return _x; }
+            set { _x = value; }
+        }
+
+        /// <summary>
+        /// get/set the y coordinate
+        /// </summary>
+        [DataMember]
+        public float Y
+        {
+            get { return _y; }
+            set { _y = value; }
+        }
+
+        /// <summary>
+        /// get/set the z coordinate
+        /// </summary>
+        [DataMember]
+        public float Z
+        {
+            get { return _z; }
+            set { _z = value; }
         }
         
     }
