@@ -42,7 +42,7 @@ namespace Robotics.Tests
 
         public static async Task<TState> Get<TGet, TState>(PortSet service)
             where TGet : DsspOperation<GetRequestType, DsspResponsePort<TState>>, new()
-            where TState : new()
+            where TState : class, new()
         {
             TGet get = new TGet();
             service.PostUnknownType(get);
@@ -57,7 +57,7 @@ namespace Robotics.Tests
             where TGet : DsspOperation<GetRequestType, DsspResponsePort<TState>>, new()
             where TReplace : DsspOperation<TState, DsspResponsePort<DefaultReplaceResponseType>>, new()
             where TSubscribe : Subscribe<SubscribeRequestType, DsspResponsePort<SubscribeResponseType>>, new()
-            where TState : new()
+            where TState : class, new()
         {
             PortSet<TReplace, Fault> notifications = new PortSet<TReplace, Fault>();
             TSubscribe subscribe = new TSubscribe();
