@@ -1,6 +1,4 @@
-using System.Collections.Generic;
 using System.Diagnostics;
-using System.Linq;
 using System.Threading.Tasks;
 using Microsoft.Dss.Hosting;
 using Microsoft.Robotics.Services.ArticulatedArm;
@@ -17,13 +15,6 @@ namespace Robotics.Tests
     /// <summary>Part 002, the simulated arm, wired as its start wires it.</summary>
     public class SimArmTests
     {
-        private static Microsoft.Dss.ServiceModel.Dssp.DsspResponsePort<SetPollIntervalResponse> Start(ServiceHost host, int pollInterval)
-        {
-            SetPollIntervalRequest request = new SetPollIntervalRequest();
-            request.PollInterval = pollInterval;
-            return host.PortOf<ArmMoverOperations>().SetPollInterval(request);
-        }
-
         [Fact]
         public async Task StartCreatesMoveJointAndAnswersSetPollInterval()
         {
@@ -43,13 +34,7 @@ namespace Robotics.Tests
                 host.Service<XInputGamepadService>().Apply("LeftX=0.5");
                 await Answer(Start(host, 100));
                 ArmMoverState state = await Get<Get, ArmMoverState>(host.PortOf<ArmMoverOperations>());
-                List<float> seen = new List<float> { 0 };
-                while (seen.Count < 4)
-                {
-                    if (state.Base0 != seen[seen.Count - 1]) seen.Add(state.Base0);
-                    await Task.Delay(5);
-                }
-                Assert.Equal(new[] { 0, 0.02, 0.04, 0.06 }, seen.Select(angle => System.Math.Round(angle, 4)));
+                Assert.Equal(new[] { 0, 0.02, 0.04, 0.06 }, await Base0Values(state, 4));
             }
         }
 
@@ -59,22 +44,8 @@ namespace Robotics.Tests
         {
             using (ServiceHost host = Program.Wire<ArmMoverService>(FreePort()))
             {
-                XInputGamepadService pad = host.Service<XInputGamepadService>();
-                pad.Apply("LeftX=0.5 RightX=0.9 LeftY=0.05 RightY=-0.5 X B Y A");
-                await Answer(Start(host, 500));
-                ArmMoverState state = await Get<Get, ArmMoverState>(host.PortOf<ArmMoverOperations>());
-                await Until(() => state.Base0 != 0, 2000);
-                pad.Apply("LeftX=-0.9 RightX=-0.5 LeftY=0.5 RightY=0.9 B A");
-                AssertJoints(state, 0.02, 0, -0.02, 0.05, -0.05, -0.2);
-                await Until(() => System.Math.Abs(state.Base0 - 0.02) > 0.001, 2000);
-                AssertJoints(state, -0.03, -0.02, 0.03, 0, -0.03, 0);
+                await StepRules(host, new[] { 0.02, 0, -0.02, 0.05, -0.05, -0.2 }, new[] { -0.03, -0.02, 0.03, 0, -0.03, 0 });
             }
-        }
-
-        private static void AssertJoints(ArmMoverState state, double base0, double shoulder1, double elbow2, double wrist3, double wristRotate4, double gripper5)
-        {
-            Assert.Equal(new[] { base0, shoulder1, elbow2, wrist3, wristRotate4, gripper5 },
-                new double[] { state.Base0, state.Shoulder1, state.Elbow2, state.Wrist3, state.WristRotate4, state.Gripper5 }.Select(angle => System.Math.Round(angle, 4)));
         }
 
         [Fact]
@@ -89,19 +60,8 @@ namespace Robotics.Tests
                 Assert.Empty(arm.Targets);
                 await Until(() => arm.Targets.Count == 6, 2500);
 
-                ArmMoverState moved = new ArmMoverState();
-                moved.PollInterval = 100;
-                moved.Base0 = 0.1f;
-                moved.Shoulder1 = 0.2f;
-                moved.Elbow2 = 0.3f;
-                moved.Wrist3 = 0.4f;
-                moved.WristRotate4 = 0.5f;
-                moved.Gripper5 = 0.6f;
-                Replace replace = new Replace();
-                replace.Body = moved;
-                host.PortOf<ArmMoverOperations>().Post(replace);
-                await Until(() => arm.Targets["Base-Joint0"] == 0.1f && arm.Targets["Shoulder-Joint1"] == 0.2f && arm.Targets["Elbow-Joint2"] == 0.3f
-                    && arm.Targets["Wrist-Joint3"] == 0.4f && arm.Targets["WristRotate-Joint4"] == 0.5f && arm.Targets["Gripper-Joint5"] == 0.6f, 1000);
+                await ReplaceAngles(host, 0.1f, 0.2f, 0.3f, 0.4f, 0.5f, 0.6f);
+                await Until(() => ArmAt(arm, 0.1f, 0.2f, 0.3f, 0.4f, 0.5f, 0.6f), 1000);
             }
         }
 

@@ -1281,12 +1281,13 @@ namespace Robotics.Movearm_real2.ArmMover
             }
             
             /// <summary>
-            /// This forwards the fault as an item on the beep join's port, which starts the beep.
+            /// This posts false (an asynchronous beep) as the item on the beep join's port, which
+            /// starts the beep.
             /// </summary>
             private void _mergeGammaHandler(Fault message)
             {
                 Increment();
-                _joinBetaPorts[0].Post(null);
+                _joinBetaPorts[0].Post(false);
         
                 Decrement();
             }
