@@ -53,10 +53,7 @@ namespace Microsoft.Robotics.Services.ArticulatedArm.Proxy
 
         public DsspResponsePort<DefaultUpdateResponseType> SetJointTargetPose(SetJointTargetPoseRequest body)
         {
-            SetJointTargetPose set = new SetJointTargetPose();
-            set.Body = body;
-            PostUnknownType(set);
-            return set.ResponsePort;
+            return Operations.Send(this, new SetJointTargetPose(), body);
         }
     }
 }

@@ -135,6 +135,19 @@ namespace Microsoft.Dss.ServiceModel.Dssp
         }
     }
 
+    internal static class Operations
+    {
+        /// <summary>Posts the operation with this body to the port, and returns its response port.</summary>
+        internal static TResponse Send<TBody, TResponse>(PortSet port, DsspOperation<TBody, TResponse> operation, TBody body)
+            where TBody : new()
+            where TResponse : new()
+        {
+            operation.Body = body;
+            port.PostUnknownType(operation);
+            return operation.ResponsePort;
+        }
+    }
+
     public class DsspDefaultLookup : DsspOperation { }
     public class DsspDefaultDrop : DsspOperation { }
 

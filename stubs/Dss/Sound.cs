@@ -29,10 +29,7 @@ namespace Microsoft.Robotics.Services.Sample.Sound.Proxy
 
         public DsspResponsePort<DefaultSubmitResponseType> Beep(BeepRequest body)
         {
-            Beep beep = new Beep();
-            beep.Body = body;
-            PostUnknownType(beep);
-            return beep.ResponsePort;
+            return Operations.Send(this, new Beep(), body);
         }
     }
 }

@@ -29,10 +29,7 @@ namespace Microsoft.Robotics.Services.Sample.Timer.Proxy
 
         public DsspResponsePort<DefaultSubmitResponseType> Wait(SetTimerRequest body)
         {
-            Wait wait = new Wait();
-            wait.Body = body;
-            PostUnknownType(wait);
-            return wait.ResponsePort;
+            return Operations.Send(this, new Wait(), body);
         }
     }
 }

@@ -53,10 +53,7 @@ namespace Microsoft.Robotics.Services.Sample.XInputGamepad.Proxy
 
         public DsspResponsePort<XInputGamepadState> Get(GetRequestType body)
         {
-            GetGamepadState get = new GetGamepadState();
-            get.Body = body;
-            PostUnknownType(get);
-            return get.ResponsePort;
+            return Operations.Send(this, new GetGamepadState(), body);
         }
     }
 }
