@@ -50,18 +50,61 @@ namespace Microsoft.Ccr.Core
             }, null);
         }
 
-        /// <summary>Runs the iterator up to its next yielded task and resumes it when that task has fired.</summary>
-        internal static void Iterate(IEnumerator<ITask> iterator, ReaderWriterLockSlim interleave = null, bool exclusive = false)
+        /// <summary>
+        /// Runs the iterator up to its next yielded task and resumes it when that task has fired;
+        /// done runs once the iterator has ended or thrown.
+        /// </summary>
+        internal static void Iterate(IEnumerator<ITask> iterator, Action done = null)
         {
-            bool more;
-            if (interleave == null) more = iterator.MoveNext();
-            else
+            bool more = false;
+            try { more = iterator.MoveNext(); }
+            finally { if (!more && done != null) done(); }
+            if (more) Receiver.Start(iterator.Current, () => Iterate(iterator, done));
+        }
+    }
+
+    /// <summary>
+    /// The interleave of a service's handlers: an exclusive handler runs alone and concurrent ones
+    /// together, each held from its first step to its end, across its yields. Handlers start in the
+    /// order they came, so a waiting exclusive handler goes before concurrent ones that came later.
+    /// </summary>
+    internal sealed class Interleave
+    {
+        private readonly Queue<KeyValuePair<bool, Action<Action>>> _waiting = new Queue<KeyValuePair<bool, Action<Action>>>();
+        private int _running;
+        private bool _exclusive;
+
+        /// <summary>Starts handler, which calls the action it is given when it has ended.</summary>
+        internal void Run(bool exclusive, Action<Action> handler)
+        {
+            lock (_waiting) _waiting.Enqueue(new KeyValuePair<bool, Action<Action>>(exclusive, handler));
+            Pump();
+        }
+
+        private void Leave()
+        {
+            lock (_waiting)
             {
-                if (exclusive) interleave.EnterWriteLock(); else interleave.EnterReadLock();
-                try { more = iterator.MoveNext(); }
-                finally { if (exclusive) interleave.ExitWriteLock(); else interleave.ExitReadLock(); }
+                _running--;
+                _exclusive = false;
             }
-            if (more) Receiver.Start(iterator.Current, () => Iterate(iterator, interleave, exclusive));
+            Pump();
+        }
+
+        private void Pump()
+        {
+            List<Action<Action>> ready = new List<Action<Action>>();
+            lock (_waiting)
+            {
+                while (_waiting.Count > 0 && !_exclusive && (!_waiting.Peek().Key || _running == 0))
+                {
+                    KeyValuePair<bool, Action<Action>> next = _waiting.Dequeue();
+                    _running++;
+                    _exclusive = next.Key;
+                    ready.Add(next.Value);
+                }
+            }
+            foreach (Action<Action> handler in ready) DispatcherQueue.Run(() => handler(Leave));
         }
     }
 

@@ -4,7 +4,6 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Reflection;
-using System.Threading;
 using System.Xml;
 using Microsoft.Ccr.Core;
 using Microsoft.Dss.Core.Attributes;
@@ -219,7 +218,7 @@ namespace Microsoft.Dss.ServiceModel.DsspServiceBase
     public abstract class DsspServiceBase : CcrServiceBase
     {
         private readonly ServiceEnvironment _environment = new ServiceEnvironment();
-        private readonly ReaderWriterLockSlim _interleave = new ReaderWriterLockSlim();
+        private readonly Interleave _interleave = new Interleave();
         internal volatile bool Dropped;
 
         protected DsspServiceBase(DsspServiceCreationPort creationPort) : base(null) { }
@@ -242,7 +241,7 @@ namespace Microsoft.Dss.ServiceModel.DsspServiceBase
 
         /// <summary>
         /// Activates a persistent receiver on the main port for each [ServiceHandler] method. An
-        /// exclusive handler runs each step alone, but holds nothing across its yields.
+        /// exclusive handler runs alone until it has ended, across its yields.
         /// </summary>
         protected virtual void Start()
         {
@@ -253,7 +252,7 @@ namespace Microsoft.Dss.ServiceModel.DsspServiceBase
                 bool exclusive = handler.Behavior == ServiceHandlerBehavior.Exclusive;
                 ((IReceivable)MainPort[method.GetParameters()[0].ParameterType]).Listen(message =>
                 {
-                    if (!Dropped) DispatcherQueue.Iterate((IEnumerator<ITask>)method.Invoke(this, new[] { message }), _interleave, exclusive);
+                    if (!Dropped) _interleave.Run(exclusive, done => DispatcherQueue.Iterate((IEnumerator<ITask>)method.Invoke(this, new[] { message }), done));
                 });
             }
         }

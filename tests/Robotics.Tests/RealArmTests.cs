@@ -20,6 +20,8 @@ namespace Robotics.Tests
                 ArmMoverState state = await Get<Get, ArmMoverState>(host.PortOf<ArmMoverOperations>());
                 Assert.Equal(new[] { -0.2f, 0.15f, 0, 0, 1, 0 }, new[] { state.X, state.Y, state.Z, state.Angle, state.CosA, state.SinA });
                 Assert.IsType<SetPollIntervalResponse>(await Answer(Start(host, 100)));
+                Assert.IsType<SetPollIntervalResponse>(await Answer(Start(host, 200)));
+                Assert.Equal(200, (await Get<Get, ArmMoverState>(host.PortOf<ArmMoverOperations>())).PollInterval);
             }
         }
 

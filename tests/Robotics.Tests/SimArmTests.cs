@@ -22,7 +22,8 @@ namespace Robotics.Tests
             {
                 Assert.NotNull(host.PortOf<moveJoint.MoveJointOperations>());
                 Assert.IsType<SetPollIntervalResponse>(await Answer(Start(host, 100)));
-                Assert.Equal(100, (await Get<Get, ArmMoverState>(host.PortOf<ArmMoverOperations>())).PollInterval);
+                Assert.IsType<SetPollIntervalResponse>(await Answer(Start(host, 200)));
+                Assert.Equal(200, (await Get<Get, ArmMoverState>(host.PortOf<ArmMoverOperations>())).PollInterval);
             }
         }
 

@@ -166,9 +166,8 @@ namespace Robotics.Movearm_real2.ArmMover
                 message.Body, 
                 message.ResponsePort, 
                 setPollIntervalMessageHandler.RunHandler);
-            // The handler signals Complete only when its message count falls to the number of
-            // messages parked in joins. Until then this exclusive handler keeps running, which
-            // holds back other exclusive operations.
+            // The handler signals Complete once the new interval is set and answered. Until then
+            // this exclusive handler keeps running, which holds back other operations.
             yield return Arbiter.Receive(false, setPollIntervalMessageHandler.Complete, CcrServiceBase.EmptyHandler);
             // A notification goes out only when the handler marked the state as changed.
             if(setPollIntervalMessageHandler.StateChanged)
@@ -712,6 +711,8 @@ namespace Robotics.Movearm_real2.ArmMover
                 State.PollInterval = message.PollInterval;
                 newState.PollInterval = State.PollInterval;
                 _responsePort.Post(new SetPollIntervalResponse());
+                // The loop below never finishes, so the exclusive handler is released here.
+                Complete.Post(EmptyValue.SharedInstance);
                 Increment();
 
                 // This first post starts the loop; OnWaitSuccess re-posts the interval after every

@@ -111,10 +111,8 @@ namespace Robotics.MoveArm_Sim2.ArmMover
 		}
 
 		/// <summary>
-		/// Exclusive, so no other exclusive operation runs until the spawned handler signals
-		/// Complete. Because the polling loops never finish on their own, completion here only
-		/// comes once the counter reaches its threshold, which in practice means after a fault ends
-		/// the loops.
+		/// Exclusive, so no other operation runs until the spawned handler signals Complete, which
+		/// it does once the new interval is set and answered, while its loops go on running.
 		/// </summary>
 		[ServiceHandler(ServiceHandlerBehavior.Exclusive)]
 		public virtual IEnumerator<ITask> SetPollIntervalHandler( SetPollInterval message )
@@ -229,7 +227,8 @@ namespace Robotics.MoveArm_Sim2.ArmMover
 				}
 
 				// Both ports are posted: _shutdown releases the WaitUntilComplete receive inside
-				// RunHandler, _complete releases the waiting SetPollIntervalHandler.
+				// RunHandler, _complete releases the waiting SetPollIntervalHandler unless RunHandler
+				// already has.
 				if (System.Threading.Interlocked.Decrement(ref _count) <= temp)
 				{
 					_shutdown.Post(EmptyValue.SharedInstance);
@@ -650,8 +649,10 @@ namespace Robotics.MoveArm_Sim2.ArmMover
 				// Here we create a partial update of the state, adding the interval time once until you would set again.
 				newState.PollInterval = State.PollInterval;
 
-				// first post the response back to the requestor
+				// first post the response back to the requestor, then release the exclusive
+				// SetPollIntervalHandler, since the loops below never finish on their own
 				_responsePort.Post(new SetPollIntervalResponse());
+				Complete.Post(EmptyValue.SharedInstance);
 
 				Increment();
 				// Starts the controller-polling loop via _mergeTheta and the join, independent of
