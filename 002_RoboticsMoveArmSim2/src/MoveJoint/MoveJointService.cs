@@ -662,8 +662,8 @@ namespace Robotics.MoveArm_Sim2.MoveJoint
 			
 			/// <summary>
 			/// On failure the arm fault is not returned to the caller; the handler beeps, waits,
-			/// then replies as if successful. If the beep itself faults, only the fault is logged
-			/// and no reply is posted.
+			/// then replies as if successful. If the beep itself faults, the fault is logged and
+			/// returned to the caller.
 			/// </summary>
 			void OnSetJointTargetPoseFault(Fault response)
 			{
@@ -674,6 +674,7 @@ namespace Robotics.MoveArm_Sim2.MoveJoint
 						  , delegate(Fault fault)
 						  {
 							FaultHandler(fault, "SoundPlayerPort.Beep(request)");
+							_responsePort.Post(fault);
 							Decrement();
 						  }
 						));
