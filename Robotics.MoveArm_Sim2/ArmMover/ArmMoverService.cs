@@ -197,13 +197,13 @@ namespace Robotics.MoveArm_Sim2.ArmMover
 			/// Completion test: decrements the outstanding-work counter and signals shutdown and
 			/// completion once it drops to or below the number of messages parked in registered
 			/// joins that cannot fire. A join is an emitter only when every one of its ports holds
-			/// an item; a join missing any port's item keeps its parked items counted in temp,
+			/// an item; a join missing any port's item keeps its items counted as parked,
 			/// since they will never be consumed. Example: one single-port join with an empty port
-			/// gives temp 0, so completion fires only when the counter reaches 0.
+			/// gives 0 parked, so completion fires only when the counter reaches 0.
 			/// </summary>
 			protected void Decrement()
 			{
-				int temp = 0;
+				int parked = 0;
 				bool isEmitter = true;
 				int count = 0;
 				foreach( Port<object>[] list in _joins)
@@ -222,14 +222,14 @@ namespace Robotics.MoveArm_Sim2.ArmMover
 
 					if (isEmitter == false)
 					{
-						temp += count;
+						parked += count;
 					}
 				}
 
 				// Both ports are posted: _shutdown releases the WaitUntilComplete receive inside
 				// RunHandler, _complete releases the waiting SetPollIntervalHandler unless RunHandler
 				// already has.
-				if (System.Threading.Interlocked.Decrement(ref _count) <= temp)
+				if (System.Threading.Interlocked.Decrement(ref _count) <= parked)
 				{
 					_shutdown.Post(EmptyValue.SharedInstance);
 					_complete.Post(EmptyValue.SharedInstance);
@@ -581,52 +581,52 @@ namespace Robotics.MoveArm_Sim2.ArmMover
 		{
 			private DsspResponsePort<SetPollIntervalResponse> _responsePort;
 
-			private Port<int> _mergeTheta;
-			private Port<int> _mergeAlpha;
-			private Port<int> _mergeBeta;
-			private Port<int> _mergeGamma;
-			private Port<int> _mergeDelta;
-			private Port<int> _mergeEpsilon;
-			private Port<int> _mergeZeta;
-			private Port<int> _mergeEta;
+			private Port<int> _pollLoop;
+			private Port<int> _startJointLoops;
+			private Port<int> _gripperLoop;
+			private Port<int> _wristRotateLoop;
+			private Port<int> _wristLoop;
+			private Port<int> _elbowLoop;
+			private Port<int> _shoulderLoop;
+			private Port<int> _baseLoop;
 			
-			private Port<object>[] _secondJoinAlphaPorts = new Port<object> [] { new Port<object>( )};
-			private Port<object>[] _joinBetaPorts = new Port<object> [] { new Port<object>( ) , new Port<object>( )};
-			private Port<object>[] _secondJoinBetaPorts = new Port<object> [] { new Port<object>( ) , new Port<object>( )};
-			private Port<object>[] _thirdJoinBetaPorts = new Port<object> [] { new Port<object>( ) , new Port<object>( )};
-			private Port<object>[] _fourthJoinBetaPorts = new Port<object> [] { new Port<object>( ) , new Port<object>( )};
-			private Port<object>[] _fifthJoinBetaPorts = new Port<object> [] { new Port<object>( ) , new Port<object>( )};
-			private Port<object>[] _sixthJoinBetaPorts = new Port<object> [] { new Port<object>( ) , new Port<object>( )};
-			private Port<object>[] _joinAlphaPorts = new Port<object> [] { new Port<object>( ) };
+			private Port<object>[] _secondIntervalJoinPorts = new Port<object> [] { new Port<object>( )};
+			private Port<object>[] _jointParamsJoinPorts = new Port<object> [] { new Port<object>( ) , new Port<object>( )};
+			private Port<object>[] _secondJointParamsJoinPorts = new Port<object> [] { new Port<object>( ) , new Port<object>( )};
+			private Port<object>[] _thirdJointParamsJoinPorts = new Port<object> [] { new Port<object>( ) , new Port<object>( )};
+			private Port<object>[] _fourthJointParamsJoinPorts = new Port<object> [] { new Port<object>( ) , new Port<object>( )};
+			private Port<object>[] _fifthJointParamsJoinPorts = new Port<object> [] { new Port<object>( ) , new Port<object>( )};
+			private Port<object>[] _sixthJointParamsJoinPorts = new Port<object> [] { new Port<object>( ) , new Port<object>( )};
+			private Port<object>[] _intervalJoinPorts = new Port<object> [] { new Port<object>( ) };
 
 
 			public SetPollIntervalMessageHandler(ArmMoverService service, DispatcherQueue queue)
 				: base(service, queue)
 			{
-				_mergeTheta = new Port<int>();
-				_mergeAlpha = new Port<int>();
-				_mergeBeta = new Port<int>();
-				_mergeGamma = new Port<int>();
-				_mergeDelta = new Port<int>();
-				_mergeEpsilon = new Port<int>();
-				_mergeZeta = new Port<int>();
-				_mergeEta = new Port<int>();
+				_pollLoop = new Port<int>();
+				_startJointLoops = new Port<int>();
+				_gripperLoop = new Port<int>();
+				_wristRotateLoop = new Port<int>();
+				_wristLoop = new Port<int>();
+				_elbowLoop = new Port<int>();
+				_shoulderLoop = new Port<int>();
+				_baseLoop = new Port<int>();
 				
 				// Persistent receivers: each merge port keeps dispatching for as long as this
 				// handler object lives, which lets the loops repost to themselves.
-				Activate(Arbiter.Receive(true, _mergeAlpha, _mergeAlphaHandler));
-				Activate(Arbiter.Receive(true, _mergeBeta, _mergeBetaHandler));
-				Activate(Arbiter.Receive(true, _mergeGamma, _mergeGammaHandler));
-				Activate(Arbiter.Receive(true, _mergeDelta, _mergeDeltaHandler));
-				Activate(Arbiter.Receive(true, _mergeEpsilon, _mergeEpsilonHandler));
-				Activate(Arbiter.Receive(true, _mergeZeta, _mergeZetaHandler));
-				Activate(Arbiter.Receive(true, _mergeEta, _mergeEtaHandler));
-				Activate(Arbiter.Receive(true, _mergeTheta, _mergeThetaHandler));
+				Activate(Arbiter.Receive(true, _startJointLoops, _startJointLoopsHandler));
+				Activate(Arbiter.Receive(true, _gripperLoop, _gripperLoopHandler));
+				Activate(Arbiter.Receive(true, _wristRotateLoop, _wristRotateLoopHandler));
+				Activate(Arbiter.Receive(true, _wristLoop, _wristLoopHandler));
+				Activate(Arbiter.Receive(true, _elbowLoop, _elbowLoopHandler));
+				Activate(Arbiter.Receive(true, _shoulderLoop, _shoulderLoopHandler));
+				Activate(Arbiter.Receive(true, _baseLoop, _baseLoopHandler));
+				Activate(Arbiter.Receive(true, _pollLoop, _pollLoopHandler));
 
 				// Registered so Decrement can see items parked on this port when deciding
 				// completion.
-				RegisterJoin(_joinAlphaPorts);
-				Activate(Arbiter.MultiplePortReceive(true, _joinAlphaPorts, _joinAlphaHandler));
+				RegisterJoin(_intervalJoinPorts);
+				Activate(Arbiter.MultiplePortReceive(true, _intervalJoinPorts, _intervalJoinHandler));
 			}
 
 			public IEnumerator<ITask> RunHandler(SetPollIntervalRequest message, DsspResponsePort<SetPollIntervalResponse> responsePort)
@@ -655,9 +655,9 @@ namespace Robotics.MoveArm_Sim2.ArmMover
 				Complete.Post(EmptyValue.SharedInstance);
 
 				Increment();
-				// Starts the controller-polling loop via _mergeTheta and the join, independent of
+				// Starts the controller-polling loop via _pollLoop and the join, independent of
 				// the one-shot 5000 ms wait below that starts the joint-sending loops.
-				_mergeTheta.Post(State.PollInterval);
+				_pollLoop.Post(State.PollInterval);
 
 				Microsoft.Robotics.Services.Sample.Timer.Proxy.SetTimerRequest request = new Microsoft.Robotics.Services.Sample.Timer.Proxy.SetTimerRequest();
 				// One fixed 5000 ms delay before the six joint-sending loops start; it does not
@@ -670,7 +670,7 @@ namespace Robotics.MoveArm_Sim2.ArmMover
 				
 				Arbiter.Choice(
 					TimerPort.Wait(request),
-					OnWaitSuccess, // success
+					OnStartWaitSuccess, // success
 					delegate( Fault fault )
 					{
 						// failed to get time from Timer service
@@ -687,10 +687,10 @@ namespace Robotics.MoveArm_Sim2.ArmMover
 				yield break;
 			}
 
-			void _mergeThetaHandler(int message)
+			void _pollLoopHandler(int message)
 			{
 				Increment();
-				_joinAlphaPorts[0].Post(message);
+				_intervalJoinPorts[0].Post(message);
 				Decrement();
 			}
 
@@ -700,9 +700,9 @@ namespace Robotics.MoveArm_Sim2.ArmMover
 			/// Fires once per item on the single join port. args.Length is decremented at the end
 			/// because each posted item was counted by the Increment before its post.
 			/// </summary>
-			void _joinAlphaHandler(object[] args)
+			void _intervalJoinHandler(object[] args)
 			{
-				JoinAlpha join = new JoinAlpha(args);
+				IntervalJoin join = new IntervalJoin(args);
 
 				Increment();
 
@@ -712,7 +712,7 @@ namespace Robotics.MoveArm_Sim2.ArmMover
 						TimerPort.Wait((Microsoft.Robotics.Services.Sample.Timer.Proxy.SetTimerRequest)join),
 
 						// second parameter to the Choice is what to do when the operation succeeds
-						OnWait1Success, // success
+						OnPollWaitSuccess, // success
 
 						// as a third parameter we pass in a type safe fault handler, basically a function
 						// that handles the error if the request fails, it could have come back as not found!
@@ -731,12 +731,12 @@ namespace Robotics.MoveArm_Sim2.ArmMover
 				Decrement(args.Length);
 			}
 
-			private class JoinAlpha
+			private class IntervalJoin
 			{		
 				public int Interval;
 
 
-				public JoinAlpha()
+				public IntervalJoin()
 				{
 						// empty constructor
 				}
@@ -746,14 +746,14 @@ namespace Robotics.MoveArm_Sim2.ArmMover
 				/// The first argument is unboxed straight to int; anything else posted to the join
 				/// port throws InvalidCastException.
 				/// </summary>
-				public JoinAlpha( object[] args )
+				public IntervalJoin( object[] args )
 				{
 					// we completely bypass the type system - a more robust solution would be to look if its null
 					// or better yet use the overloaded as operator supported by all port sets.
 					Interval = (int)args[0];
 				}
 
-				public static explicit operator Microsoft.Robotics.Services.Sample.Timer.Proxy.SetTimerRequest( JoinAlpha join )
+				public static explicit operator Microsoft.Robotics.Services.Sample.Timer.Proxy.SetTimerRequest( IntervalJoin join )
 				{
 					return new Microsoft.Robotics.Services.Sample.Timer.Proxy.SetTimerRequest
 					{
@@ -762,39 +762,39 @@ namespace Robotics.MoveArm_Sim2.ArmMover
 				}
 			}
 
-			private class JoinBeta
+			private class JointParamsJoin
 			{
 				public string JointName;
 				public string Angle;
 
 
-				public JoinBeta()
+				public JointParamsJoin()
 				{
 				}
 
 
-				public JoinBeta( object[] args )
+				public JointParamsJoin( object[] args )
 				{
 					JointName = args[0].ToString();
 					Angle = args[1].ToString();
 				}
 			}
 
-			void OnWaitSuccess(Microsoft.Dss.ServiceModel.Dssp.DefaultSubmitResponseType response)
+			void OnStartWaitSuccess(Microsoft.Dss.ServiceModel.Dssp.DefaultSubmitResponseType response)
 			{
 				Increment();
-				_mergeAlpha.Post(State.PollInterval);
+				_startJointLoops.Post(State.PollInterval);
 				Decrement();
 			}
 
-			void OnWait1Success(Microsoft.Dss.ServiceModel.Dssp.DefaultSubmitResponseType response)
+			void OnPollWaitSuccess(Microsoft.Dss.ServiceModel.Dssp.DefaultSubmitResponseType response)
 			{
 				// this task is a result destination of the first wait port
 				Increment();
-				// Re-arms the polling loop: the value flows through _mergeTheta into the
+				// Re-arms the polling loop: the value flows through _pollLoop into the
 				// single-port join and starts another timer wait, so controller polling repeats
 				// until a timer fault stops it.
-				_mergeTheta.Post(State.PollInterval);
+				_pollLoop.Post(State.PollInterval);
 
 				Increment();
 
@@ -803,7 +803,7 @@ namespace Robotics.MoveArm_Sim2.ArmMover
 							XInputControllerPort.Get(new Microsoft.Dss.ServiceModel.Dssp.GetRequestType()),
 							
 							// if success, complete decrement and return
-							OnGetRequestTypeSuccess, 
+							OnGamepadGetSuccess, 
 							
 							// or failure, complete debug line.
 							delegate( Fault fault )
@@ -822,7 +822,7 @@ namespace Robotics.MoveArm_Sim2.ArmMover
 			/// RightX 0.9 subtracts 0.05, and RightX 0.05 leaves it unchanged. Angles are not
 			/// clamped to any range.
 			/// </summary>
-			void OnGetRequestTypeSuccess(Microsoft.Robotics.Services.Sample.XInputGamepad.Proxy.XInputGamepadState response)
+			void OnGamepadGetSuccess(Microsoft.Robotics.Services.Sample.XInputGamepad.Proxy.XInputGamepadState response)
 			{
 				if( response.Thumbsticks.RightX > .8 )
 				{
@@ -945,25 +945,25 @@ namespace Robotics.MoveArm_Sim2.ArmMover
 			/// Fans the tick out to the six per-joint ports, one Increment per post so each joint
 			/// handler's Decrement has a matching count, then drops this handler's own count.
 			/// </summary>
-			void _mergeAlphaHandler(int message)
+			void _startJointLoopsHandler(int message)
 			{
 				Increment();
-				_mergeBeta.Post(message);
+				_gripperLoop.Post(message);
 				Increment();
-				_mergeGamma.Post(message);
+				_wristRotateLoop.Post(message);
 				Increment();
-				_mergeDelta.Post(message);
+				_wristLoop.Post(message);
 				Increment();
-				_mergeEpsilon.Post(message);
+				_elbowLoop.Post(message);
 				Increment();
-				_mergeZeta.Post(message);
+				_shoulderLoop.Post(message);
 				Increment();
-				_mergeEta.Post(message);
+				_baseLoop.Post(message);
 
 				Decrement();
 			}
 
-			void _mergeBetaHandler(int message)
+			void _gripperLoopHandler(int message)
 			{
 				MoveArm_Sim2.MoveJoint.JointParamsRequest request = new Robotics.MoveArm_Sim2.MoveJoint.JointParamsRequest();
 				request.Angle = State.Gripper5;
@@ -973,7 +973,7 @@ namespace Robotics.MoveArm_Sim2.ArmMover
 				Activate( Arbiter.Choice (
 
 					MoveJointPort.JointParams( request ),
-					OnJointParamsSuccess, // success
+					OnGripperJointParamsSuccess, // success
 
 					// as a third parameter we pass in a type safe fault handler, basically a function
 					// that handles the error if the request fails, it could have come back as not found!
@@ -987,7 +987,7 @@ namespace Robotics.MoveArm_Sim2.ArmMover
 				Decrement();
 			}
 
-			void _mergeGammaHandler(int message)
+			void _wristRotateLoopHandler(int message)
 			{
 				MoveArm_Sim2.MoveJoint.JointParamsRequest request = new Robotics.MoveArm_Sim2.MoveJoint.JointParamsRequest();
 				request.Angle = State.WristRotate4;
@@ -997,7 +997,7 @@ namespace Robotics.MoveArm_Sim2.ArmMover
 				Activate( Arbiter.Choice (
 
 					MoveJointPort.JointParams( request ),
-					OnJointParams1Success, // success
+					OnWristRotateJointParamsSuccess, // success
 
 					// as a third parameter we pass in a type safe fault handler, basically a function
 					// that handles the error if the request fails, it could have come back as not found!
@@ -1011,7 +1011,7 @@ namespace Robotics.MoveArm_Sim2.ArmMover
 				Decrement();
 			}
 
-			void _mergeDeltaHandler(int message)
+			void _wristLoopHandler(int message)
 			{
 				MoveArm_Sim2.MoveJoint.JointParamsRequest request = new Robotics.MoveArm_Sim2.MoveJoint.JointParamsRequest();
 				request.Angle = State.Wrist3;
@@ -1021,7 +1021,7 @@ namespace Robotics.MoveArm_Sim2.ArmMover
 				Activate( Arbiter.Choice (
 
 					MoveJointPort.JointParams( request ),
-					OnJointParams2Success, // success
+					OnWristJointParamsSuccess, // success
 
 					// as a third parameter we pass in a type safe fault handler, basically a function
 					// that handles the error if the request fails, it could have come back as not found!
@@ -1035,7 +1035,7 @@ namespace Robotics.MoveArm_Sim2.ArmMover
 				Decrement();
 			}
 
-			void _mergeEpsilonHandler(int message)
+			void _elbowLoopHandler(int message)
 			{
 				MoveArm_Sim2.MoveJoint.JointParamsRequest request = new Robotics.MoveArm_Sim2.MoveJoint.JointParamsRequest();
 				request.Angle = State.Elbow2;
@@ -1045,7 +1045,7 @@ namespace Robotics.MoveArm_Sim2.ArmMover
 				Activate( Arbiter.Choice (
 
 					MoveJointPort.JointParams( request ),
-					OnJointParams3Success, // success
+					OnElbowJointParamsSuccess, // success
 
 					// as a third parameter we pass in a type safe fault handler, basically a function
 					// that handles the error if the request fails, it could have come back as not found!
@@ -1059,7 +1059,7 @@ namespace Robotics.MoveArm_Sim2.ArmMover
 				Decrement();
 			}
 
-			void _mergeZetaHandler(int message)
+			void _shoulderLoopHandler(int message)
 			{
 				MoveArm_Sim2.MoveJoint.JointParamsRequest request = new Robotics.MoveArm_Sim2.MoveJoint.JointParamsRequest();
 				request.Angle = State.Shoulder1;
@@ -1069,7 +1069,7 @@ namespace Robotics.MoveArm_Sim2.ArmMover
 				Activate( Arbiter.Choice (
 
 					MoveJointPort.JointParams( request ),
-					OnJointParams4Success, // success
+					OnShoulderJointParamsSuccess, // success
 
 					// as a third parameter we pass in a type safe fault handler, basically a function
 					// that handles the error if the request fails, it could have come back as not found!
@@ -1083,7 +1083,7 @@ namespace Robotics.MoveArm_Sim2.ArmMover
 				Decrement();
 			}
 
-			void _mergeEtaHandler(int message)
+			void _baseLoopHandler(int message)
 			{
 				MoveArm_Sim2.MoveJoint.JointParamsRequest request = new Robotics.MoveArm_Sim2.MoveJoint.JointParamsRequest();
 				request.Angle = State.Base0;
@@ -1093,7 +1093,7 @@ namespace Robotics.MoveArm_Sim2.ArmMover
 				Activate( Arbiter.Choice (
 
 					MoveJointPort.JointParams( request ),
-					OnJointParams5Success, // success
+					OnBaseJointParamsSuccess, // success
 
 					// as a third parameter we pass in a type safe fault handler, basically a function
 					// that handles the error if the request fails, it could have come back as not found!
@@ -1108,44 +1108,44 @@ namespace Robotics.MoveArm_Sim2.ArmMover
 				Decrement();
 			}
 
-			void OnJointParamsSuccess(Robotics.MoveArm_Sim2.MoveJoint.JointParamsResponse response)
+			void OnGripperJointParamsSuccess(Robotics.MoveArm_Sim2.MoveJoint.JointParamsResponse response)
 			{
 				Increment();
 				// Reposting to its own merge port makes each joint handler loop forever: every
 				// successful JointParams reply triggers the next send of the current angle for the
 				// same joint. A fault breaks that joint's loop, since the fault path only
 				// decrements.
-				_mergeBeta.Post(500);
+				_gripperLoop.Post(500);
 				Decrement();
 			}
-			void OnJointParams1Success(Robotics.MoveArm_Sim2.MoveJoint.JointParamsResponse response)
+			void OnWristRotateJointParamsSuccess(Robotics.MoveArm_Sim2.MoveJoint.JointParamsResponse response)
 			{
 				Increment();
-				_mergeGamma.Post(500);
+				_wristRotateLoop.Post(500);
 				Decrement();
 			}
-			void OnJointParams2Success(Robotics.MoveArm_Sim2.MoveJoint.JointParamsResponse response)
+			void OnWristJointParamsSuccess(Robotics.MoveArm_Sim2.MoveJoint.JointParamsResponse response)
 			{
 				Increment();
-				_mergeDelta.Post(500);
+				_wristLoop.Post(500);
 				Decrement();
 			}
-			void OnJointParams3Success(Robotics.MoveArm_Sim2.MoveJoint.JointParamsResponse response)
+			void OnElbowJointParamsSuccess(Robotics.MoveArm_Sim2.MoveJoint.JointParamsResponse response)
 			{
 				Increment();
-				_mergeEpsilon.Post(500);
+				_elbowLoop.Post(500);
 				Decrement();
 			}
-			void OnJointParams4Success(Robotics.MoveArm_Sim2.MoveJoint.JointParamsResponse response)
+			void OnShoulderJointParamsSuccess(Robotics.MoveArm_Sim2.MoveJoint.JointParamsResponse response)
 			{
 				Increment();
-				_mergeZeta.Post(500);
+				_shoulderLoop.Post(500);
 				Decrement();
 			}
-			void OnJointParams5Success(Robotics.MoveArm_Sim2.MoveJoint.JointParamsResponse response)
+			void OnBaseJointParamsSuccess(Robotics.MoveArm_Sim2.MoveJoint.JointParamsResponse response)
 			{
 				Increment();
-				_mergeEta.Post(500);
+				_baseLoop.Post(500);
 				Decrement();
 			}
 
