@@ -28,7 +28,7 @@ namespace Robotics.MoveArm_Sim2.MoveJoint
 	/// </summary>
 	[DisplayName("MoveArm_Sim2MoveJoint")]
 	[Description("A user defined activity.")]
-	[Contract("http://schemas.tempuri.org/2008/02/movearm_sim2/movejoint.html")]
+	[Contract(Contract.Identifier)]
 	public class MoveJointService : DsspServiceBase
 	{
 		/// <summary>
@@ -43,16 +43,16 @@ namespace Robotics.MoveArm_Sim2.MoveJoint
 		[ServicePort("/MoveArm_Sim2/MoveJoint", AllowMultipleInstances=false)]
 		private MoveJointOperations _mainPort = new MoveJointOperations();
 		
-		[Partner("SubMgr", Contract = "http://schemas.microsoft.com/xw/2005/01/subscriptionmanager.html", CreationPolicy = PartnerCreationPolicy.CreateAlways)]
+		[Partner("SubMgr", Contract = SubMgrProxy.Contract.Identifier, CreationPolicy = PartnerCreationPolicy.CreateAlways)]
 		private SubscriptionManagerPort _subMgr = new SubscriptionManagerPort();
 		
-		[Partner("SoundPlayer", Contract = "http://schemas.microsoft.com/robotics/2006/08/sound.html", CreationPolicy = PartnerCreationPolicy.UseExisting, Optional = false)]
+		[Partner("SoundPlayer", Contract = Microsoft.Robotics.Services.Sample.Sound.Proxy.Contract.Identifier, CreationPolicy = PartnerCreationPolicy.UseExisting, Optional = false)]
 		private SoundOperations _soundPlayerPort = new SoundOperations();
 		
-		[Partner("Timer", Contract = "http://schemas.microsoft.com/robotics/2006/08/timer.html", CreationPolicy = PartnerCreationPolicy.UseExisting, Optional = false)]
+		[Partner("Timer", Contract = Microsoft.Robotics.Services.Sample.Timer.Proxy.Contract.Identifier, CreationPolicy = PartnerCreationPolicy.UseExisting, Optional = false)]
 		private TimerOperations _timerPort = new TimerOperations();
 		
-		[Partner("LynxL6Arm", Contract = "http://schemas.microsoft.com/2006/06/articulatedarm.html", CreationPolicy = PartnerCreationPolicy.UseExisting, Optional = false)]
+		[Partner("LynxL6Arm", Contract = Microsoft.Robotics.Services.ArticulatedArm.Proxy.Contract.Identifier, CreationPolicy = PartnerCreationPolicy.UseExisting, Optional = false)]
 		private ArticulatedArmOperations _lynxL6ArmPort = new ArticulatedArmOperations();
 		
 		/// <summary>
@@ -258,15 +258,15 @@ namespace Robotics.MoveArm_Sim2.MoveJoint
 				{
 					bool allPortsHaveItems = true;
 					int count = 0;
-					foreach (Port<object> pLoop in portList)
+					foreach (Port<object> port in portList)
 					{
-						if (pLoop.ItemCount == 0)
+						if (port.ItemCount == 0)
 						{
 							allPortsHaveItems = false;
 						}
 						else
 						{
-							count += pLoop.ItemCount;
+							count += port.ItemCount;
 						}
 					}
 					// Only joins still missing an input contribute, because a join whose ports all
@@ -559,35 +559,35 @@ namespace Robotics.MoveArm_Sim2.MoveJoint
 		class JointParamsMessageHandler : HandlerBase
 		{
 			DsspResponsePort<JointParamsResponse> _responsePort;
-			Port<int> _mergeAlpha;
+			Port<int> _respond;
 			
-			Port<object>[] _joinGammaPorts;
-			Port<object>[] _joinDeltaPorts;
-			Port<object>[] _joinAlphaPorts;
-			Port<object>[] _joinEpsilonPorts;
-			Port<object>[] _joinZetaPorts;
-			Port<object>[] _joinBetaPorts;
-			Port<object>[] _secondJoinBetaPorts;
+			Port<object>[] _axisAngleJoinPorts;
+			Port<object>[] _poseJoinPorts;
+			Port<object>[] _responseJoinPorts;
+			Port<object>[] _beepJoinPorts;
+			Port<object>[] _intervalJoinPorts;
+			Port<object>[] _vectorJoinPorts;
+			Port<object>[] _secondVectorJoinPorts;
 			
 			public JointParamsMessageHandler(MoveJointService service, DispatcherQueue queue) : 
 					base(service, queue)
 			{
-				_mergeAlpha = new Port<int>();
-				_joinGammaPorts = new Port<object>[] { new Port<object>(), new Port<object>() };
-				_joinDeltaPorts = new Port<object>[] { new Port<object>(), new Port<object>(), new Port<object>() };
-				_joinAlphaPorts = new Port<object>[] { new Port<object>() };
-				_joinEpsilonPorts = new Port<object>[] { new Port<object>() };
-				_joinZetaPorts = new Port<object>[] { new Port<object>() };
-				_joinBetaPorts = new Port<object>[] { new Port<object>(), new Port<object>(), new Port<object>() };
-				_secondJoinBetaPorts = new Port<object>[] { new Port<object>(), new Port<object>(), new Port<object>() };
+				_respond = new Port<int>();
+				_axisAngleJoinPorts = new Port<object>[] { new Port<object>(), new Port<object>() };
+				_poseJoinPorts = new Port<object>[] { new Port<object>(), new Port<object>(), new Port<object>() };
+				_responseJoinPorts = new Port<object>[] { new Port<object>() };
+				_beepJoinPorts = new Port<object>[] { new Port<object>() };
+				_intervalJoinPorts = new Port<object>[] { new Port<object>() };
+				_vectorJoinPorts = new Port<object>[] { new Port<object>(), new Port<object>(), new Port<object>() };
+				_secondVectorJoinPorts = new Port<object>[] { new Port<object>(), new Port<object>(), new Port<object>() };
 				
-				// Both the merge receiver and the alpha join are persistent, but each handler
+				// Both the merge receiver and the response join are persistent, but each handler
 				// instance serves one request, so each fires once in practice.
-				Activate(Arbiter.Receive(true, _mergeAlpha, _mergeAlphaHandler));
-				// Registered so Decrement can discount an item left on the alpha port if it never
-				// completes.
-				RegisterJoin(_joinAlphaPorts);
-				Activate(Arbiter.MultiplePortReceive(true, _joinAlphaPorts, _joinAlphaHandler));
+				Activate(Arbiter.Receive(true, _respond, _respondHandler));
+				// Registered so Decrement can discount an item left on the response join port if it
+				// never completes.
+				RegisterJoin(_responseJoinPorts);
+				Activate(Arbiter.MultiplePortReceive(true, _responseJoinPorts, _responseJoinHandler));
 			}
 			
 			public IEnumerator<ITask> RunHandler(
@@ -602,27 +602,27 @@ namespace Robotics.MoveArm_Sim2.MoveJoint
 				// set up, so a fast reply cannot signal completion early. The matching decrement
 				// follows the Activate call.
 				Increment();
-				JoinBeta JoinBeta_1 = new JoinBeta();
-				JoinBeta_1.Z = 0;
-				JoinBeta_1.Y = 0;
+				VectorJoin axis = new VectorJoin();
+				axis.Z = 0;
+				axis.Y = 0;
 				// Unit X axis, so the requested angle rotates the joint about X.
-				JoinBeta_1.X = 1;
-				JoinGamma JoinGamma_1 = new JoinGamma();
-				JoinGamma_1.Angle = message.Angle;
-				JoinGamma_1.Axis = JoinBeta_1;
+				axis.X = 1;
+				AxisAngleJoin orientation = new AxisAngleJoin();
+				orientation.Angle = message.Angle;
+				orientation.Axis = axis;
 				// Zero target position; only the orientation is meant to change.
-				JoinBeta JoinBeta_2 = new JoinBeta();
-				JoinBeta_2.Z = 0;
-				JoinBeta_2.Y = 0;
-				JoinBeta_2.X = 0;
-				SetJointTargetPoseRequest SetJointTargetPoseRequest_1 = new SetJointTargetPoseRequest();
-				SetJointTargetPoseRequest_1.TargetOrientation = (Microsoft.Robotics.PhysicalModel.Proxy.AxisAngle)JoinGamma_1;
-				SetJointTargetPoseRequest_1.TargetPosition = (Microsoft.Robotics.PhysicalModel.Proxy.Vector3)JoinBeta_2;
-				SetJointTargetPoseRequest_1.JointName = message.JointName;
+				VectorJoin position = new VectorJoin();
+				position.Z = 0;
+				position.Y = 0;
+				position.X = 0;
+				SetJointTargetPoseRequest request = new SetJointTargetPoseRequest();
+				request.TargetOrientation = (Microsoft.Robotics.PhysicalModel.Proxy.AxisAngle)orientation;
+				request.TargetPosition = (Microsoft.Robotics.PhysicalModel.Proxy.Vector3)position;
+				request.JointName = message.JointName;
 				// This increment is owned by the SetJointTargetPose reply; whichever continuation
 				// runs (success or fault) must decrement it exactly once.
 				Increment();
-				Activate(Arbiter.Choice(LynxL6ArmPort.SetJointTargetPose(SetJointTargetPoseRequest_1)
+				Activate(Arbiter.Choice(LynxL6ArmPort.SetJointTargetPose(request)
 						  , OnSetJointTargetPoseSuccess
 						  , OnSetJointTargetPoseFault
 						));
@@ -635,13 +635,13 @@ namespace Robotics.MoveArm_Sim2.MoveJoint
 			}
 			#region Continuation Methods
 			/// <summary>
-			/// Fires once the single alpha port receives a value from either the success path or
+			/// Fires once the response join port receives a value from either the success path or
 			/// the beep-and-wait path. Decrementing by args.Length (1) balances the increment taken
-			/// in _mergeAlphaHandler before posting.
+			/// in _respondHandler before posting.
 			/// </summary>
-			void _joinAlphaHandler(object[] args)
+			void _responseJoinHandler(object[] args)
 			{
-				JoinAlpha joins = new JoinAlpha(args);
+				ResponseJoin joins = new ResponseJoin(args);
 				// Build response
 				JointParamsResponse response = new JointParamsResponse();
 				_responsePort.Post(response);
@@ -649,14 +649,14 @@ namespace Robotics.MoveArm_Sim2.MoveJoint
 			}
 			
 			/// <summary>
-			/// Success and the fault-recovery path both funnel into _mergeAlpha, so the caller gets
+			/// Success and the fault-recovery path both funnel into _respond, so the caller gets
 			/// the same empty response either way. The posted 500 is carried through but not read
 			/// by the response builder.
 			/// </summary>
 			void OnSetJointTargetPoseSuccess(DefaultUpdateResponseType response)
 			{
 				Increment();
-				_mergeAlpha.Post(500);
+				_respond.Post(500);
 				Decrement();
 			}
 			
@@ -667,9 +667,9 @@ namespace Robotics.MoveArm_Sim2.MoveJoint
 			/// </summary>
 			void OnSetJointTargetPoseFault(Fault response)
 			{
-				BeepRequest BeepRequest_1 = new BeepRequest();
+				BeepRequest request = new BeepRequest();
 				Increment();
-				Activate(Arbiter.Choice(SoundPlayerPort.Beep(BeepRequest_1)
+				Activate(Arbiter.Choice(SoundPlayerPort.Beep(request)
 						  , OnBeepSuccess
 						  , delegate(Fault fault)
 						  {
@@ -687,11 +687,11 @@ namespace Robotics.MoveArm_Sim2.MoveJoint
 			/// </summary>
 			void OnBeepSuccess(DefaultSubmitResponseType response)
 			{
-				SetTimerRequest SetTimerRequest_1 = new SetTimerRequest();
+				SetTimerRequest request = new SetTimerRequest();
 				// Interval is in milliseconds, so 1000 gives the one-second pause after the beep.
-				SetTimerRequest_1.Interval = 1000;
+				request.Interval = 1000;
 				Increment();
-				Activate(Arbiter.Choice(TimerPort.Wait(SetTimerRequest_1)
+				Activate(Arbiter.Choice(TimerPort.Wait(request)
 						  , OnWaitSuccess
 						  , delegate(Fault fault)
 						  {
@@ -705,7 +705,7 @@ namespace Robotics.MoveArm_Sim2.MoveJoint
 			void OnWaitSuccess(DefaultSubmitResponseType response)
 			{
 				Increment();
-				_mergeAlpha.Post(500);
+				_respond.Post(500);
 				Decrement();
 			}
 			
@@ -713,22 +713,22 @@ namespace Robotics.MoveArm_Sim2.MoveJoint
 			/// Increment before the post so the count cannot hit zero between posting to the join
 			/// and the join handler running.
 			/// </summary>
-			void _mergeAlphaHandler(int message)
+			void _respondHandler(int message)
 			{
 				Increment();
-				_joinAlphaPorts[0].Post(message);
+				_responseJoinPorts[0].Post(message);
 				Decrement();
 				                      
 			}
 			
-			void onSetJointTargetPoseFailure(Fault fault)
+			void OnBeepFailure(Fault fault)
 			{
 				FaultHandler(fault, "SoundPlayerPort.Beep(request)");
 				Decrement();
 				                      
 			}
 			
-			void onEndFailure(Fault fault)
+			void OnWaitFailure(Fault fault)
 			{
 				FaultHandler(fault, "TimerPort.Wait(request)");
 				Decrement();
@@ -738,19 +738,19 @@ namespace Robotics.MoveArm_Sim2.MoveJoint
 			#endregion
 			
 			#region Internal Classes
-			private class JoinGamma
+			private class AxisAngleJoin
 			{
-				public JoinBeta Axis;
+				public VectorJoin Axis;
 				public float Angle;
-				public JoinGamma() { }
-				public JoinGamma(object[] args)
+				public AxisAngleJoin() { }
+				public AxisAngleJoin(object[] args)
 				{
 					// Unboxing casts; they throw if the items are not exactly the boxed types
 					// expected.
-					Axis = (JoinBeta)args[0];
+					Axis = (VectorJoin)args[0];
 					Angle = (System.Single)args[1];
 				}
-				public static explicit operator Microsoft.Robotics.PhysicalModel.Proxy.AxisAngle(JoinGamma join)
+				public static explicit operator Microsoft.Robotics.PhysicalModel.Proxy.AxisAngle(AxisAngleJoin join)
 				{
 					return new Microsoft.Robotics.PhysicalModel.Proxy.AxisAngle()
 					{
@@ -759,53 +759,53 @@ namespace Robotics.MoveArm_Sim2.MoveJoint
 					};
 				}
 			}
-			private class JoinDelta
+			private class PoseJoin
 			{
 				public string JointName;
 				public string TargetPosition;
 				public string TargetOrientation;
-				public JoinDelta() { }
-				public JoinDelta(object[] args)
+				public PoseJoin() { }
+				public PoseJoin(object[] args)
 				{
 					JointName = args[0].ToString();
 					TargetPosition = args[1].ToString();
 					TargetOrientation = args[2].ToString();
 				}
 			}
-			private class JoinAlpha
+			private class ResponseJoin
 			{
 				public int value;
-				public JoinAlpha() { }
-				public JoinAlpha(object[] args)
+				public ResponseJoin() { }
+				public ResponseJoin(object[] args)
 				{
 					value = (System.Int32)args[0];
 				}
 			}
-			private class JoinEpsilon
+			private class BeepJoin
 			{
 				public string Synchronous;
-				public JoinEpsilon() { }
-				public JoinEpsilon(object[] args)
+				public BeepJoin() { }
+				public BeepJoin(object[] args)
 				{
 					Synchronous = args[0].ToString();
 				}
 			}
-			private class JoinZeta
+			private class IntervalJoin
 			{
 				public string Interval;
-				public JoinZeta() { }
-				public JoinZeta(object[] args)
+				public IntervalJoin() { }
+				public IntervalJoin(object[] args)
 				{
 					Interval = args[0].ToString();
 				}
 			}
-			private class JoinBeta
+			private class VectorJoin
 			{
 				public int X;
 				public int Y;
 				public int Z;
-				public JoinBeta() { }
-				public JoinBeta(object[] args)
+				public VectorJoin() { }
+				public VectorJoin(object[] args)
 				{
 					X = (System.Int32)args[0];
 					Y = (System.Int32)args[1];
@@ -814,7 +814,7 @@ namespace Robotics.MoveArm_Sim2.MoveJoint
 				/// <summary>
 				/// Integer components widen exactly to float.
 				/// </summary>
-				public static explicit operator Microsoft.Robotics.PhysicalModel.Proxy.Vector3(JoinBeta join)
+				public static explicit operator Microsoft.Robotics.PhysicalModel.Proxy.Vector3(VectorJoin join)
 				{
 					return new Microsoft.Robotics.PhysicalModel.Proxy.Vector3()
 					{
