@@ -611,20 +611,20 @@ namespace Robotics.Movearm_real2.ArmMover
         }
         
         /// <summary>
-        /// This handler drives the control loop. The timer wait re-arms itself through _mergeAlpha,
+        /// This handler drives the control loop. The timer wait re-arms itself through _pollLoop,
         /// and each tick reads the gamepad and pushes all six joint poses to the arm. A fault from
         /// the gripper or base pose request leads to a beep and then a one-second wait on Timer0.
         /// </summary>
         private class SetPollIntervalMessageHandler : HandlerBase
         {
             private DsspResponsePort<SetPollIntervalResponse> _responsePort;
-            private Ccr.Port<int> _mergeAlpha;
-            private Ccr.Port<DefaultSubmitResponseType> _mergeBeta;
-            private Ccr.Port<Fault> _mergeGamma;
-            private Ccr.Port<object>[] _joinAlphaPorts;
+            private Ccr.Port<int> _pollLoop;
+            private Ccr.Port<DefaultSubmitResponseType> _sendPoses;
+            private Ccr.Port<Fault> _poseFault;
+            private Ccr.Port<object>[] _intervalJoinPorts;
             private Ccr.Port<object>[] _joinDeltaPorts;
             private Ccr.Port<object>[] _joinEpsilonPorts;
-            private Ccr.Port<object>[] _joinBetaPorts;
+            private Ccr.Port<object>[] _beepJoinPorts;
             private Ccr.Port<object>[] _secondJoinAlphaPorts;
             private Ccr.Port<object>[] _joinGammaPorts;
             private Ccr.Port<object>[] _secondJoinGammaPorts;
@@ -654,13 +654,13 @@ namespace Robotics.Movearm_real2.ArmMover
                 Microsoft.Ccr.Core.DispatcherQueue queue) :
                     base(service, queue)
             {
-                _mergeAlpha = new Ccr.Port<int>();
-                _mergeBeta = new Ccr.Port<DefaultSubmitResponseType>();
-                _mergeGamma = new Ccr.Port<Fault>();
-                _joinAlphaPorts = new Ccr.Port<object>[]{ new Ccr.Port<object>() };
+                _pollLoop = new Ccr.Port<int>();
+                _sendPoses = new Ccr.Port<DefaultSubmitResponseType>();
+                _poseFault = new Ccr.Port<Fault>();
+                _intervalJoinPorts = new Ccr.Port<object>[]{ new Ccr.Port<object>() };
                 _joinDeltaPorts = new Ccr.Port<object>[]{ new Ccr.Port<object>(), new Ccr.Port<object>() };
                 _joinEpsilonPorts = new Ccr.Port<object>[]{ new Ccr.Port<object>(), new Ccr.Port<object>(), new Ccr.Port<object>() };
-                _joinBetaPorts = new Ccr.Port<object>[]{ new Ccr.Port<object>() };
+                _beepJoinPorts = new Ccr.Port<object>[]{ new Ccr.Port<object>() };
                 _secondJoinAlphaPorts = new Ccr.Port<object>[]{ new Ccr.Port<object>() };
                 _joinGammaPorts = new Ccr.Port<object>[]{ new Ccr.Port<object>(), new Ccr.Port<object>(), new Ccr.Port<object>() };
                 _secondJoinGammaPorts = new Ccr.Port<object>[]{ new Ccr.Port<object>(), new Ccr.Port<object>(), new Ccr.Port<object>() };
@@ -686,15 +686,15 @@ namespace Robotics.Movearm_real2.ArmMover
                 _twelfthJoinGammaPorts = new Ccr.Port<object>[]{ new Ccr.Port<object>(), new Ccr.Port<object>(), new Ccr.Port<object>() };
                 // The merge receivers are persistent (true), so they fire on every post, once per
                 // poll cycle, and not just once.
-                Activate(Ccr.Arbiter.Receive(true, _mergeAlpha, _mergeAlphaHandler));
-                Activate(Ccr.Arbiter.Receive(true, _mergeBeta, _mergeBetaHandler));
-                Activate(Ccr.Arbiter.Receive(true, _mergeGamma, _mergeGammaHandler));
+                Activate(Ccr.Arbiter.Receive(true, _pollLoop, _pollLoopHandler));
+                Activate(Ccr.Arbiter.Receive(true, _sendPoses, _sendPosesHandler));
+                Activate(Ccr.Arbiter.Receive(true, _poseFault, _poseFaultHandler));
                 // Only the single-port joins are registered and activated; the other port arrays
                 // are created but never wired up.
-                RegisterJoin(_joinAlphaPorts);
-                RegisterJoin(_joinBetaPorts);
-                Activate(Ccr.Arbiter.MultiplePortReceive(true, _joinAlphaPorts, _joinAlphaHandler));
-                Activate(Ccr.Arbiter.MultiplePortReceive(true, _joinBetaPorts, _joinBetaHandler));
+                RegisterJoin(_intervalJoinPorts);
+                RegisterJoin(_beepJoinPorts);
+                Activate(Ccr.Arbiter.MultiplePortReceive(true, _intervalJoinPorts, _intervalJoinHandler));
+                Activate(Ccr.Arbiter.MultiplePortReceive(true, _beepJoinPorts, _beepJoinHandler));
             }
 
             
@@ -715,9 +715,9 @@ namespace Robotics.Movearm_real2.ArmMover
                 Complete.Post(EmptyValue.SharedInstance);
                 Increment();
 
-                // This first post starts the loop; OnWaitSuccess re-posts the interval after every
-                // tick, so the loop keeps running.
-                _mergeAlpha.Post(State.PollInterval);
+                // This first post starts the loop; OnPollWaitSuccess re-posts the interval after
+                // every tick, so the loop keeps running.
+                _pollLoop.Post(State.PollInterval);
         
                 
                 Decrement();
@@ -725,21 +725,21 @@ namespace Robotics.Movearm_real2.ArmMover
                 yield break;
             }
 
-            private class JoinAlpha
+            private class IntervalJoin
             {
                 public int Interval;
                 
-                public JoinAlpha() { }
+                public IntervalJoin() { }
 
                 /// <summary>
                 /// args[0] must be a boxed int; any other type throws InvalidCastException.
                 /// </summary>
-                public JoinAlpha(Object[] args)
+                public IntervalJoin(Object[] args)
                 {
                     Interval = (int)args[0];
                 }
 
-                public static explicit operator SetTimerRequest(JoinAlpha join)
+                public static explicit operator SetTimerRequest(IntervalJoin join)
                 {
                     return new SetTimerRequest() 
                         {
@@ -748,21 +748,21 @@ namespace Robotics.Movearm_real2.ArmMover
                 }
             }
 
-            private class JoinDelta
+            private class AxisAngleJoin
             {
-                public JoinGamma Axis;
+                public VectorJoin Axis;
                 public float Angle;
                 
-                public JoinDelta() { }
+                public AxisAngleJoin() { }
 
-                public JoinDelta(Object[] args)
+                public AxisAngleJoin(Object[] args)
                 {
-                    // The cast fails unless args[0] is a JoinGamma and args[1] is a boxed float.
-                    Axis = (JoinGamma)args[0];
+                    // The cast fails unless args[0] is a VectorJoin and args[1] is a boxed float.
+                    Axis = (VectorJoin)args[0];
                     Angle = (float)args[1];
                 }
 
-                public static explicit operator AxisAngle(JoinDelta join)
+                public static explicit operator AxisAngle(AxisAngleJoin join)
                 {
                     return new AxisAngle() 
                         {
@@ -772,15 +772,15 @@ namespace Robotics.Movearm_real2.ArmMover
                 }
             }
 
-            private class JoinEpsilon
+            private class PoseJoin
             {
                 public string JointName;
                 public string TargetPosition;
                 public string TargetOrientation;
                 
-                public JoinEpsilon() { }
+                public PoseJoin() { }
 
-                public JoinEpsilon(Object[] args)
+                public PoseJoin(Object[] args)
                 {
                     // A null argument throws NullReferenceException here; Stringize is the
                     // null-tolerant version.
@@ -790,13 +790,13 @@ namespace Robotics.Movearm_real2.ArmMover
                 }
             }
 
-            private class JoinBeta
+            private class BeepJoin
             {
                 public object Synchronous;
                 
-                public JoinBeta() { }
+                public BeepJoin() { }
 
-                public JoinBeta(Object[] args)
+                public BeepJoin(Object[] args)
                 {
                     Synchronous = (object)args[0];
                 }
@@ -804,7 +804,7 @@ namespace Robotics.Movearm_real2.ArmMover
                 /// <summary>
                 /// A null or non-bool Synchronous makes this unboxing cast throw.
                 /// </summary>
-                public static explicit operator BeepRequest(JoinBeta join)
+                public static explicit operator BeepRequest(BeepJoin join)
                 {
                     return new BeepRequest() 
                         {
@@ -813,18 +813,18 @@ namespace Robotics.Movearm_real2.ArmMover
                 }
             }
 
-            private class JoinGamma
+            private class VectorJoin
             {
                 public int X;
                 public int Y;
                 public int Z;
                 
-                public JoinGamma() { }
+                public VectorJoin() { }
 
                 /// <summary>
                 /// Each argument must be a boxed int; a boxed float or double throws.
                 /// </summary>
-                public JoinGamma(Object[] args)
+                public VectorJoin(Object[] args)
                 {
                     X = (int)args[0];
                     Y = (int)args[1];
@@ -835,7 +835,7 @@ namespace Robotics.Movearm_real2.ArmMover
                 /// The components are whole numbers, so only integral axes such as (1, 0, 0) can be
                 /// expressed.
                 /// </summary>
-                public static explicit operator Vector3(JoinGamma join)
+                public static explicit operator Vector3(VectorJoin join)
                 {
                     return new Vector3() 
                         {
@@ -850,17 +850,17 @@ namespace Robotics.Movearm_real2.ArmMover
             /// This relays the interval into the join port. The join consumes it and does the
             /// matching Decrement through its arity.
             /// </summary>
-            private void _mergeAlphaHandler(int message)
+            private void _pollLoopHandler(int message)
             {
                 Increment();
-                _joinAlphaPorts[0].Post(message);
+                _intervalJoinPorts[0].Post(message);
         
                 Decrement();
             }
 
-            private void _joinAlphaHandler(Object[] args)
+            private void _intervalJoinHandler(Object[] args)
             {
-                JoinAlpha join = new JoinAlpha(args);
+                IntervalJoin join = new IntervalJoin(args);
 
                 // increment for every message sent
                 Increment();
@@ -869,16 +869,16 @@ namespace Robotics.Movearm_real2.ArmMover
                 // invoke provider [Name=Timer]
                 Activate(Ccr.Arbiter.Choice(
                             TimerPort.Wait((SetTimerRequest)join),
-                            OnWaitSuccess,
+                            OnPollWaitSuccess,
                             delegate(Fault fault) { FaultHandler(fault, "TimerPort.Wait((timer.SetTimerRequest)message)"); Decrement(); }));
                 //Always Decrement the join arity
                 Decrement(args.Length);
         
             }
 
-            private void _joinBetaHandler(Object[] args)
+            private void _beepJoinHandler(Object[] args)
             {
-                JoinBeta join = new JoinBeta(args);
+                BeepJoin join = new BeepJoin(args);
 
                 // increment for every message sent
                 Increment();
@@ -896,26 +896,26 @@ namespace Robotics.Movearm_real2.ArmMover
             
             
             /// <summary>
-            /// Order within a tick: post the current poses (_mergeBeta), re-arm the timer with the
+            /// Order within a tick: post the current poses (_sendPoses), re-arm the timer with the
             /// current PollInterval, then read the gamepad. The poses sent are therefore the ones
             /// from the previous read, one interval behind the sticks.
             /// </summary>
-            private void OnWaitSuccess(DefaultSubmitResponseType response)
+            private void OnPollWaitSuccess(DefaultSubmitResponseType response)
             {
                 Increment();
 
-                _mergeBeta.Post(response);
+                _sendPoses.Post(response);
 
                 Increment();
 
                 // PollInterval is re-read on every tick, so a later change takes effect on the
                 // next wait.
-                _mergeAlpha.Post(State.PollInterval);
+                _pollLoop.Post(State.PollInterval);
 
                 Increment();
                 Activate(Ccr.Arbiter.Choice(
                             XInputControllerPort.Get(new GetRequestType()),
-                            OnGetRequestTypeSuccess,
+                            OnGamepadGetSuccess,
                             delegate(Fault fault) { FaultHandler(fault, "XInputControllerPort.Get(new dssp.GetRequestType())"); Decrement(); }));
                 // This balances the Increment for the wait request that produced this response.
                 Decrement();
@@ -927,16 +927,16 @@ namespace Robotics.Movearm_real2.ArmMover
             /// </summary>
             private void OnBeepSuccess(DefaultSubmitResponseType response)
             {
-                SetTimerRequest join = new SetTimerRequest();
-                join.Interval = 1000;
+                SetTimerRequest request = new SetTimerRequest();
+                request.Interval = 1000;
                 // increment for every message sent
                 Increment();
 
 
 
                 Activate(Ccr.Arbiter.Choice(
-                            Timer0Port.Wait(join),
-                            OnWait1Success,
+                            Timer0Port.Wait(request),
+                            OnBeepWaitSuccess,
                             delegate(Fault fault) { FaultHandler(fault, "Timer0Port.Wait(request)"); Decrement(); }));
                 Decrement();
             }
@@ -948,7 +948,7 @@ namespace Robotics.Movearm_real2.ArmMover
             /// adds 0.025. The signs differ per joint: RightX and LeftY lower their joints for
             /// positive input, while RightY and LeftX raise them.
             /// </summary>
-            private void OnGetRequestTypeSuccess(XInputGamepadState response)
+            private void OnGamepadGetSuccess(XInputGamepadState response)
             {
                 if (response.Thumbsticks.RightX > .8)
                 {
@@ -1077,7 +1077,7 @@ namespace Robotics.Movearm_real2.ArmMover
             }
             
             
-            private void OnWait1Success(DefaultSubmitResponseType response)
+            private void OnBeepWaitSuccess(DefaultSubmitResponseType response)
             {
         Decrement();
             }
@@ -1086,197 +1086,197 @@ namespace Robotics.Movearm_real2.ArmMover
             /// The angle of each comes from its state field. Each request has its own Increment,
             /// and its success or fault callback has the matching Decrement.
             /// </summary>
-            private void _mergeBetaHandler(DefaultSubmitResponseType message)
+            private void _sendPosesHandler(DefaultSubmitResponseType message)
             {
-                JoinGamma Axis3 = new JoinGamma();
+                VectorJoin Axis3 = new VectorJoin();
                 Axis3.Z = 0;
                 Axis3.Y = 0;
                 Axis3.X = 1;
-                JoinDelta TargetOrientation3 = new JoinDelta();
+                AxisAngleJoin TargetOrientation3 = new AxisAngleJoin();
                 TargetOrientation3.Angle = FloatCast(State.Gripper5);
                 TargetOrientation3.Axis = Axis3;
-                JoinGamma TargetPosition3 = new JoinGamma();
+                VectorJoin TargetPosition3 = new VectorJoin();
                 TargetPosition3.Z = 0;
                 TargetPosition3.Y = 0;
                 TargetPosition3.X = 0;
-                SetJointTargetPoseRequest join = new SetJointTargetPoseRequest();
-                join.TargetOrientation = (AxisAngle)TargetOrientation3;
-                join.TargetPosition = (Vector3)TargetPosition3;
-                join.JointName = "Gripper-Joint5";
+                SetJointTargetPoseRequest gripperPose = new SetJointTargetPoseRequest();
+                gripperPose.TargetOrientation = (AxisAngle)TargetOrientation3;
+                gripperPose.TargetPosition = (Vector3)TargetPosition3;
+                gripperPose.JointName = "Gripper-Joint5";
                 
                 Increment();
-        // A gripper fault is routed to _mergeGamma and ends in a beep; the wrist, elbow and
+        // A gripper fault is routed to _poseFault and ends in a beep; the wrist, elbow and
         // shoulder faults are only counted down.
         Activate(Ccr.Arbiter.Choice(
-            LynxMotionLynx6ArmPort.SetJointTargetPose(join),
+            LynxMotionLynx6ArmPort.SetJointTargetPose(gripperPose),
             delegate(DefaultUpdateResponseType e) { Decrement(); },
-            OnSetJointTargetPoseFault));
+            OnGripperPoseFault));
 
-                JoinGamma Axis = new JoinGamma();
+                VectorJoin Axis = new VectorJoin();
                 Axis.Z = 0;
                 Axis.Y = 0;
                 Axis.X = 1;
-                JoinDelta TargetOrientation = new JoinDelta();
+                AxisAngleJoin TargetOrientation = new AxisAngleJoin();
                 TargetOrientation.Angle = FloatCast(State.WristRotate4);
                 TargetOrientation.Axis = Axis;
-                JoinGamma TargetPosition = new JoinGamma();
+                VectorJoin TargetPosition = new VectorJoin();
                 TargetPosition.Z = 0;
                 TargetPosition.Y = 0;
                 TargetPosition.X = 0;
-                SetJointTargetPoseRequest join1 = new SetJointTargetPoseRequest();
-                join1.TargetOrientation = (AxisAngle)TargetOrientation;
-                join1.TargetPosition = (Vector3)TargetPosition;
-                join1.JointName = "WristRotate-Joint4";
+                SetJointTargetPoseRequest wristRotatePose = new SetJointTargetPoseRequest();
+                wristRotatePose.TargetOrientation = (AxisAngle)TargetOrientation;
+                wristRotatePose.TargetPosition = (Vector3)TargetPosition;
+                wristRotatePose.JointName = "WristRotate-Joint4";
                 
                 Increment();
         Activate(Ccr.Arbiter.Choice(
-            LynxMotionLynx6ArmPort.SetJointTargetPose(join1),
+            LynxMotionLynx6ArmPort.SetJointTargetPose(wristRotatePose),
             delegate(DefaultUpdateResponseType e) { Decrement(); },
-            OnSetJointTargetPose1Fault));
+            OnWristRotatePoseFault));
 
-                JoinGamma Axis1 = new JoinGamma();
+                VectorJoin Axis1 = new VectorJoin();
                 Axis1.Z = 0;
                 Axis1.Y = 0;
                 Axis1.X = 1;
-                JoinDelta TargetOrientation1 = new JoinDelta();
+                AxisAngleJoin TargetOrientation1 = new AxisAngleJoin();
                 TargetOrientation1.Angle = FloatCast(State.Wrist3);
                 TargetOrientation1.Axis = Axis1;
-                JoinGamma TargetPosition1 = new JoinGamma();
+                VectorJoin TargetPosition1 = new VectorJoin();
                 TargetPosition1.Z = 0;
                 TargetPosition1.Y = 0;
                 TargetPosition1.X = 0;
-                SetJointTargetPoseRequest join2 = new SetJointTargetPoseRequest();
-                join2.TargetOrientation = (AxisAngle)TargetOrientation1;
-                join2.TargetPosition = (Vector3)TargetPosition1;
-                join2.JointName = "Wrist-Joint3";
+                SetJointTargetPoseRequest wristPose = new SetJointTargetPoseRequest();
+                wristPose.TargetOrientation = (AxisAngle)TargetOrientation1;
+                wristPose.TargetPosition = (Vector3)TargetPosition1;
+                wristPose.JointName = "Wrist-Joint3";
                 
                 Increment();
         Activate(Ccr.Arbiter.Choice(
-            LynxMotionLynx6ArmPort.SetJointTargetPose(join2),
+            LynxMotionLynx6ArmPort.SetJointTargetPose(wristPose),
             delegate(DefaultUpdateResponseType e) { Decrement(); },
-            OnSetJointTargetPose2Fault));
+            OnWristPoseFault));
 
-                JoinGamma Axis2 = new JoinGamma();
+                VectorJoin Axis2 = new VectorJoin();
                 Axis2.Z = 0;
                 Axis2.Y = 0;
                 Axis2.X = 1;
-                JoinDelta TargetOrientation2 = new JoinDelta();
+                AxisAngleJoin TargetOrientation2 = new AxisAngleJoin();
                 TargetOrientation2.Angle = FloatCast(State.Elbow2);
                 TargetOrientation2.Axis = Axis2;
-                JoinGamma TargetPosition2 = new JoinGamma();
+                VectorJoin TargetPosition2 = new VectorJoin();
                 TargetPosition2.Z = 0;
                 TargetPosition2.Y = 0;
                 TargetPosition2.X = 0;
-                SetJointTargetPoseRequest join3 = new SetJointTargetPoseRequest();
-                join3.TargetOrientation = (AxisAngle)TargetOrientation2;
-                join3.TargetPosition = (Vector3)TargetPosition2;
-                join3.JointName = "Elbow-Joint2";
+                SetJointTargetPoseRequest elbowPose = new SetJointTargetPoseRequest();
+                elbowPose.TargetOrientation = (AxisAngle)TargetOrientation2;
+                elbowPose.TargetPosition = (Vector3)TargetPosition2;
+                elbowPose.JointName = "Elbow-Joint2";
                 
                 Increment();
         Activate(Ccr.Arbiter.Choice(
-            LynxMotionLynx6ArmPort.SetJointTargetPose(join3),
+            LynxMotionLynx6ArmPort.SetJointTargetPose(elbowPose),
             delegate(DefaultUpdateResponseType e) { Decrement(); },
-            OnSetJointTargetPose3Fault));
+            OnElbowPoseFault));
 
-                JoinGamma Axis4 = new JoinGamma();
+                VectorJoin Axis4 = new VectorJoin();
                 Axis4.Z = 0;
                 Axis4.Y = 0;
                 Axis4.X = 1;
-                JoinDelta TargetOrientation4 = new JoinDelta();
+                AxisAngleJoin TargetOrientation4 = new AxisAngleJoin();
                 TargetOrientation4.Angle = FloatCast(State.Shoulder1);
                 TargetOrientation4.Axis = Axis4;
-                JoinGamma TargetPosition4 = new JoinGamma();
+                VectorJoin TargetPosition4 = new VectorJoin();
                 TargetPosition4.Z = 0;
                 TargetPosition4.Y = 0;
                 TargetPosition4.X = 0;
-                SetJointTargetPoseRequest join4 = new SetJointTargetPoseRequest();
-                join4.TargetOrientation = (AxisAngle)TargetOrientation4;
-                join4.TargetPosition = (Vector3)TargetPosition4;
-                join4.JointName = "Shoulder-Joint1";
+                SetJointTargetPoseRequest shoulderPose = new SetJointTargetPoseRequest();
+                shoulderPose.TargetOrientation = (AxisAngle)TargetOrientation4;
+                shoulderPose.TargetPosition = (Vector3)TargetPosition4;
+                shoulderPose.JointName = "Shoulder-Joint1";
                 
                 Increment();
         // The shoulder uses a named success callback where the others use an inline delegate; both
         // only Decrement.
         Activate(Ccr.Arbiter.Choice(
-            LynxMotionLynx6ArmPort.SetJointTargetPose(join4),
-            OnSetJointTargetPoseSuccess,
-            OnSetJointTargetPose4Fault));
+            LynxMotionLynx6ArmPort.SetJointTargetPose(shoulderPose),
+            OnShoulderPoseSuccess,
+            OnShoulderPoseFault));
 
-                JoinGamma Axis5 = new JoinGamma();
+                VectorJoin Axis5 = new VectorJoin();
                 Axis5.Z = 0;
                 Axis5.Y = 0;
                 Axis5.X = 1;
-                JoinDelta TargetOrientation5 = new JoinDelta();
+                AxisAngleJoin TargetOrientation5 = new AxisAngleJoin();
                 TargetOrientation5.Angle = FloatCast(State.Base0);
                 TargetOrientation5.Axis = Axis5;
-                JoinGamma TargetPosition5 = new JoinGamma();
+                VectorJoin TargetPosition5 = new VectorJoin();
                 TargetPosition5.Z = 0;
                 TargetPosition5.Y = 0;
                 TargetPosition5.X = 0;
-                SetJointTargetPoseRequest join5 = new SetJointTargetPoseRequest();
-                join5.TargetOrientation = (AxisAngle)TargetOrientation5;
-                join5.TargetPosition = (Vector3)TargetPosition5;
-                join5.JointName = "Base-Joint0";
+                SetJointTargetPoseRequest basePose = new SetJointTargetPoseRequest();
+                basePose.TargetOrientation = (AxisAngle)TargetOrientation5;
+                basePose.TargetPosition = (Vector3)TargetPosition5;
+                basePose.JointName = "Base-Joint0";
                 
                 Increment();
         // A base fault, like a gripper fault, sets off the beep path.
         Activate(Ccr.Arbiter.Choice(
-            LynxMotionLynx6ArmPort.SetJointTargetPose(join5),
+            LynxMotionLynx6ArmPort.SetJointTargetPose(basePose),
             delegate(DefaultUpdateResponseType e) { Decrement(); },
-            OnSetJointTargetPose5Fault));
+            OnBasePoseFault));
 
-                // This balances the Increment made when the pose message was posted to _mergeBeta.
+                // This balances the Increment made when the pose message was posted to _sendPoses.
                 Decrement();
             }
             
             
             /// <summary>
-            /// The Increment covers the message posted to _mergeGamma, and the Decrement closes out
+            /// The Increment covers the message posted to _poseFault, and the Decrement closes out
             /// the pose request that faulted.
             /// </summary>
-            private void OnSetJointTargetPoseFault(Fault response)
+            private void OnGripperPoseFault(Fault response)
             {
                 Increment();
-                _mergeGamma.Post(response);
+                _poseFault.Post(response);
                 Decrement();
                 
             }
             
             
-            private void OnSetJointTargetPose1Fault(Fault response)
+            private void OnWristRotatePoseFault(Fault response)
             {
         Decrement();
             }
             
             
-            private void OnSetJointTargetPose2Fault(Fault response)
+            private void OnWristPoseFault(Fault response)
             {
         Decrement();
             }
             
             
-            private void OnSetJointTargetPose3Fault(Fault response)
+            private void OnElbowPoseFault(Fault response)
             {
         Decrement();
             }
             
             
-            private void OnSetJointTargetPoseSuccess(DefaultUpdateResponseType response)
+            private void OnShoulderPoseSuccess(DefaultUpdateResponseType response)
             {
         Decrement();
             }
             
             
-            private void OnSetJointTargetPose4Fault(Fault response)
+            private void OnShoulderPoseFault(Fault response)
             {
         Decrement();
             }
             
             
-            private void OnSetJointTargetPose5Fault(Fault response)
+            private void OnBasePoseFault(Fault response)
             {
                 Increment();
-                _mergeGamma.Post(response);
+                _poseFault.Post(response);
                 Decrement();
                 
             }
@@ -1285,10 +1285,10 @@ namespace Robotics.Movearm_real2.ArmMover
             /// This posts false (an asynchronous beep) as the item on the beep join's port, which
             /// starts the beep.
             /// </summary>
-            private void _mergeGammaHandler(Fault message)
+            private void _poseFaultHandler(Fault message)
             {
                 Increment();
-                _joinBetaPorts[0].Post(false);
+                _beepJoinPorts[0].Post(false);
         
                 Decrement();
             }
