@@ -640,14 +640,8 @@ namespace Robotics.MoveArm_Sim2.ArmMover
 				// notification.
 				StateChanged = true;
 
-				// Create a new state for partial replacements
-				ArmMoverState newState = new ArmMoverState();
-
 				// Update Our State directly, this is so we can show the user what is the current state on their web site
 				State.PollInterval = message.PollInterval;
-
-				// Here we create a partial update of the state, adding the interval time once until you would set again.
-				newState.PollInterval = State.PollInterval;
 
 				// first post the response back to the requestor, then release the exclusive
 				// SetPollIntervalHandler, since the loops below never finish on their own

@@ -378,11 +378,11 @@ namespace Robotics.MoveArm_Sim2.MoveJoint
 			{
 				try
 				{
-					return (obj is IConvertible) ? ((IConvertible)obj).ToChar(System.Globalization.CultureInfo.InvariantCulture) : (char)'\0';
+					return (obj is IConvertible) ? ((IConvertible)obj).ToChar(System.Globalization.CultureInfo.InvariantCulture) : '\0';
 				}
 				catch (FormatException)
 				{
-					return (char)'\0';
+					return '\0';
 				}
 			}
 			
@@ -641,7 +641,6 @@ namespace Robotics.MoveArm_Sim2.MoveJoint
 			/// </summary>
 			void _responseJoinHandler(object[] args)
 			{
-				ResponseJoin joins = new ResponseJoin(args);
 				// Build response
 				JointParamsResponse response = new JointParamsResponse();
 				_responsePort.Post(response);
@@ -818,9 +817,9 @@ namespace Robotics.MoveArm_Sim2.MoveJoint
 				{
 					return new Microsoft.Robotics.PhysicalModel.Proxy.Vector3()
 					{
-						X = (float)join.X, 
-						Y = (float)join.Y, 
-						Z = (float)join.Z
+						X = join.X, 
+						Y = join.Y, 
+						Z = join.Z
 					};
 				}
 			}

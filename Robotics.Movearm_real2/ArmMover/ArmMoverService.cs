@@ -705,11 +705,8 @@ namespace Robotics.Movearm_real2.ArmMover
                 _responsePort = responsePort;
                 Increment();
                 StateChanged = true;
-                ArmMoverState newState = new ArmMoverState();
-                // The new interval is written straight into the live state; newState only mirrors
-                // it and is not used after this.
+                // The new interval is written straight into the live state.
                 State.PollInterval = message.PollInterval;
-                newState.PollInterval = State.PollInterval;
                 _responsePort.Post(new SetPollIntervalResponse());
                 // The loop below never finishes, so the exclusive handler is released here.
                 Complete.Post(EmptyValue.SharedInstance);
@@ -798,7 +795,7 @@ namespace Robotics.Movearm_real2.ArmMover
 
                 public BeepJoin(Object[] args)
                 {
-                    Synchronous = (object)args[0];
+                    Synchronous = args[0];
                 }
 
                 /// <summary>
@@ -839,9 +836,9 @@ namespace Robotics.Movearm_real2.ArmMover
                 {
                     return new Vector3() 
                         {
-                            X=(float)join.X, 
-                            Y=(float)join.Y, 
-                            Z=(float)join.Z, 
+                            X=join.X, 
+                            Y=join.Y, 
+                            Z=join.Z, 
                         };
                 }
             }
